@@ -46,8 +46,6 @@ namespace Orthogonal.TagCommon
         Trace
     }
 
-    public delegate void LogSinkEventHandler(object sender, LogSinkEventArgs e);
-
     /// <summary>
     /// Each value is the button's edge length in pixels, so casting to int gives the size directly,
     /// for example Medium gives 32.
