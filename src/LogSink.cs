@@ -206,9 +206,9 @@ namespace Orthogonal.TagCommon
         /// <param name="e">The LogSinkEventArgs to relay.</param>
         public void Log(object sender, LogSinkEventArgs e)
         {
-            // The relayed text is passed as a format string with no arguments, so it goes through
-            // string.Format a second time. The sender given here replaces the original one.
-            Log(sender, e.Ex, e.Level, e.Message);
+            // The relayed text is already formatted, so it is passed on as it is. The sender given
+            // here replaces the original one.
+            if (OnLog != null) OnLog(sender, new LogSinkEventArgs(e.Message, e.Ex, e.Level));
         }
 
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Orthogonal.TagCommon;
 using Xunit;
 
@@ -50,6 +51,28 @@ namespace TagCommon.Tests
             sink.Error(this, "{3} has no argument");
             sink.OnLog += delegate { };
             Assert.Throws<FormatException>(() => sink.Error(this, "{3} has no argument"));
+        }
+
+        [Fact]
+        public void RelayedEntryArrivesUnderTheNewSenderAsItIs()
+        {
+            LogSink child = new LogSink();
+            LogSink parent = new LogSink();
+            child.OnLog += parent.Log;
+            object sender = null;
+            LogSinkEventArgs got = null;
+            parent.OnLog += delegate(object s, LogSinkEventArgs e) { sender = s; got = e; };
+            Exception ex = new IOException("disk");
+
+            child.Info(this, "saved {0}", "{a}.xml");
+            Assert.Same(this, sender);
+            Assert.Equal("saved {a}.xml", got.Message);
+
+            parent.Log("parent", new LogSinkEventArgs("saved {a}.xml", ex, LogLevel.Warn));
+            Assert.Equal("parent", sender);
+            Assert.Equal("saved {a}.xml", got.Message);
+            Assert.Equal(LogLevel.Warn, got.Level);
+            Assert.Same(ex, got.Ex);
         }
 
         [Fact]
