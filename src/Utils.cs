@@ -277,7 +277,7 @@ namespace Orthogonal.TagCommon
             sb3.Replace(@"\r", "\r");
             sb3.Replace(@"\n", "\n");
             sb3.Replace(@"\a", "\a");
-            MatchCollection mc = Regex.Matches(sb3.ToString(), @"\\[xu][0-9a-fA-F]{2,4}");
+            MatchCollection mc = Regex.Matches(sb3.ToString(), @"\\(x[0-9a-fA-F]{2}|u[0-9a-fA-F]{4})");
             if (mc.Count > 0)
             {
                 for (int n = 0; n < mc.Count; ++n)

@@ -15,6 +15,15 @@ namespace TagCommon.Tests
     public class UtilsTests
     {
         [Fact]
+        public void EscapeStringThenUnescapeStringGivesTheTextBack()
+        {
+            string text = "tab\there\nnew \u0001a d\u00e9cembre \u20ac2";
+            string escaped = Utils.EscapeString(text);
+            Assert.Equal("tab\\there\\nnew \\x01a d\\xe9cembre \\u20ac2", escaped);
+            Assert.Equal(text, Utils.UnescapeString(escaped));
+        }
+
+        [Fact]
         public void EmptinessAndKindChecks()
         {
             Assert.True(Utils.IsEmpty(null));
