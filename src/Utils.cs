@@ -1252,9 +1252,8 @@ namespace Orthogonal.TagCommon
                     continue;
                 }
 
-                // Only followers strictly above 0xE0 throw here; FF E0 falls through and is copied
-                // as is.
-                if (buffin[n] == 0xFF && buffin[n + 1] > 0xE0)
+                // A follower of 0xE0 or above is a false sync, the bound UnsynchronizeBuffer uses.
+                if (buffin[n] == 0xFF && buffin[n + 1] >= 0xE0)
                     throw new ArgumentException(StringForm("Synchronize buffer error at offset 0x{0:x}", n));
                 // FF 00 becomes FF and the 00 is skipped, the inverse of UnsynchronizeBuffer: FF
                 // 00 E0 gives FF E0.

@@ -141,6 +141,17 @@ namespace TagCommon.Tests
         }
 
         [Fact]
+        public void UnsynchronisationInsertsAZeroAfterFalseSyncsAndSynchronisationTakesItOut()
+        {
+            byte[] raw = { 0xFF, 0xE0, 0x41, 0xFF, 0x00, 0xFF, 0xDF, 0xFF };
+            byte[] unsync = Utils.UnsynchronizeBuffer(raw);
+            Assert.Equal(new byte[] { 0xFF, 0x00, 0xE0, 0x41, 0xFF, 0x00, 0x00, 0xFF, 0xDF, 0xFF, 0x00 }, unsync);
+            Assert.Equal(raw, Utils.SynchronizeBuffer(unsync));
+            Assert.Throws<ArgumentException>(() => Utils.SynchronizeBuffer(new byte[] { 0x41, 0xFF, 0xE0 }));
+            Assert.Null(Utils.UnsynchronizeBuffer(null));
+        }
+
+        [Fact]
         public void BufferFillAndHexHelpers()
         {
             byte[] b = new byte[5];
