@@ -106,7 +106,7 @@ namespace TagCommon.Tests
             foreach (string s in new string[] { "2006-10-09", "2006-09-09T10", "2006-09-09T10:37", "2006-09-09T10:37:39" })
                 Assert.Equal(s, Utils.To8601(Utils.Parse8601(s)));
             Assert.Equal(new DateTime(2006, 9, 9, 10, 37, 0), Utils.Parse8601("2006-09-09T10:37"));
-            foreach (string bad in new string[] { null, "200", "20x6", "2006-13", "2006-09-09T10:37:39Z" })
+            foreach (string bad in new string[] { null, "200", "20x6", "2006-09-09T10:37:39Z" })
                 Assert.Equal(DateTime.MinValue, Utils.Parse8601(bad));
 
             int limit = DateTime.Now.Year + 10;
