@@ -220,7 +220,7 @@ namespace TagCommon.Tests
             return list.ToArray();
         }
 
-        internal static Control Find(Control parent, string name)
+        static Control Find(Control parent, string name)
         {
             return parent.Controls.Find(name, true)[0];
         }
