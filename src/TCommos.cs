@@ -20,19 +20,15 @@ namespace Orthogonal.TagCommon {
     #region IComparable Members
 
     /// <summary>
-    /// Sorts by category then name, with a null category filed under "zzzzz" so uncategorized
-    /// options tend to sort after named categories. Only this side gets that substitute, so
-    /// a.CompareTo(b) and b.CompareTo(a) need not agree when one category is null.
+    /// Sorts by category then name, with a null category on either side filed under "zzzzz" so
+    /// uncategorized options tend to sort after named categories.
     /// </summary>
     public int CompareTo(object obj) {
       XmlOptionData t = (XmlOptionData)obj;
 
-      // Category and name are joined with no separator, so "ab"+"c" and "a"+"bc" compare as equal.
-      string s = string.Format("{0}{1}",
-          category == null ? "zzzzz" : category, this.name);
-      string o = string.Format("{0}{1}",
-          t.category, t.name);
-      return s.CompareTo(o);
+      int c = string.Compare(category == null ? "zzzzz" : category,
+          t.category == null ? "zzzzz" : t.category);
+      return c != 0 ? c : string.Compare(this.name, t.name);
     }
 
     #endregion

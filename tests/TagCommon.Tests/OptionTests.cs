@@ -157,6 +157,18 @@ namespace TagCommon.Tests
         }
 
         [Fact]
+        public void OptionDataSortsUncategorizedOptionsLastFromEitherSide()
+        {
+            XmlOptionData loose = new XmlOptionData();
+            loose.name = "a";
+            XmlOptionData general = new XmlOptionData();
+            general.category = "General";
+            general.name = "b";
+            Assert.True(loose.CompareTo(general) > 0);
+            Assert.True(general.CompareTo(loose) < 0);
+        }
+
+        [Fact]
         public void PropertyGridDescriptorsShowShortNamesAndReachTheOptions()
         {
             TestOptions o = new TestOptions();
