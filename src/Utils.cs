@@ -198,7 +198,7 @@ namespace Orthogonal.TagCommon
         private static StringBuilder sb3;
 
         /// <summary>Convert a string into a mailing-safe printable string by making newlines literal,
-        /// nonprinting characters a specific hex format, and backslashes literal.</summary>
+        /// and nonprinting characters and backslashes a specific hex format.</summary>
         /// <param name="s">The string to change.</param>
         /// <returns>The converted string.</returns>
         public static string EscapeString(string s)
@@ -218,7 +218,7 @@ namespace Orthogonal.TagCommon
                 {
                     sb3.AppendFormat("\\u{0,4:x4}", icode);
                 }
-                else if (icode < 32 || icode >= 128)
+                else if (icode < 32 || icode >= 128 || c == '\\')
                 {
                     switch (icode)
                     {
@@ -280,7 +280,7 @@ namespace Orthogonal.TagCommon
             MatchCollection mc = Regex.Matches(sb3.ToString(), @"\\(x[0-9a-fA-F]{2}|u[0-9a-fA-F]{4})");
             if (mc.Count > 0)
             {
-                for (int n = 0; n < mc.Count; ++n)
+                for (int n = mc.Count - 1; n >= 0; --n)
                 {
                     Match m = mc[n];
                     int u = -1;
@@ -289,9 +289,9 @@ namespace Orthogonal.TagCommon
                     if (m.Value.Length == 6 && m.Value[1] == 'u')
                         u = int.Parse(m.Value.Substring(2, 4), NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo);
                     string uu = new string((char) u, 1);
-                    // Replace changes every copy of the matched text, so a repeated escape is
-                    // decoded all at once and later identical matches find nothing left.
-                    sb3.Replace(m.Value, uu);
+                    // Decoded last to first in place, so a backslash that one escape gives back
+                    // never joins the text after it into another escape.
+                    sb3.Remove(m.Index, m.Length).Insert(m.Index, uu);
                 }
             }
 

@@ -21,6 +21,9 @@ namespace TagCommon.Tests
             string escaped = Utils.EscapeString(text);
             Assert.Equal("tab\\there\\nnew \\x01a d\\xe9cembre \\u20ac2", escaped);
             Assert.Equal(text, Utils.UnescapeString(escaped));
+
+            text = "C:\\temp\\new\\xe9 \u00e9";
+            Assert.Equal(text, Utils.UnescapeString(Utils.EscapeString(text)));
         }
 
         [Fact]
