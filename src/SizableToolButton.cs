@@ -52,8 +52,9 @@ namespace Orthogonal.TagCommon
                 int sz = (int)buttonSize;
 
                 // This picks the icon image closest to sz by sz and converts it to a new Bitmap on
-                // each call.
-                this.Image = (new Icon(icon, sz, sz)).ToBitmap();
+                // each call; the sized Icon is only a step and is disposed.
+                using (Icon sized = new Icon(icon, sz, sz))
+                    this.Image = sized.ToBitmap();
             }
         }
 

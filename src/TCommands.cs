@@ -293,7 +293,9 @@ namespace Orthogonal.TagCommon {
             // The cast throws if the resource under this key is not an Icon.
             Icon icon = (Icon)resman.GetObject(info.menuIconKey);
             // Menu images are always scaled to 16x16 whatever size the icon holds.
-            if (icon != null) ((ToolStripMenuItem)key).Image = new Icon(icon, 16, 16).ToBitmap();
+            if (icon != null)
+              using (Icon small = new Icon(icon, 16, 16))
+                ((ToolStripMenuItem)key).Image = small.ToBitmap();
           }
         }
 

@@ -526,7 +526,7 @@ namespace Orthogonal.TagCommon
                 Buffer.BlockCopy(ba, 1, buffer, offset, 3);
             }
             else
-                Buffer.BlockCopy(ba, 0, buffer, offset, 3);
+                Buffer.BlockCopy(ba, 1, buffer, offset, 3);
         }
 
         /// <summary>Convert an array of bytes up to 8 in length into a big-endian value.</summary>
@@ -623,8 +623,8 @@ namespace Orthogonal.TagCommon
         /// <returns></returns>
         public static bool IsReasonableYear(string s)
         {
-            if (!IsNumericString(s)) return false;
-            int yr = ParseInt(s);
+            int yr;
+            if (!IsNumericString(s) || !int.TryParse(s, NumberStyles.None, NumberFormatInfo.InvariantInfo, out yr)) return false;
             // The upper bound moves with the clock, so the same string can pass later that fails
             // now.
             return yr >= 1900 && yr <= DateTime.Now.Year + 10;
@@ -1109,6 +1109,7 @@ namespace Orthogonal.TagCommon
                 // room for the icon.
                 lv.Columns[k].Width = widths[k] + extra + (k == 0 && hasImages != false ? 20 : 0);
             }
+            g.Dispose();
         }
 
         /// <summary>Hash the text controls in a control subtree (inclusive). Only processes text strings...</summary>
