@@ -624,7 +624,7 @@ namespace Orthogonal.TagCommon
         public static bool IsReasonableYear(string s)
         {
             int yr;
-            if (!IsNumericString(s) || !int.TryParse(s, NumberStyles.None, NumberFormatInfo.InvariantInfo, out yr)) return false;
+            if (!IsNumericString(s) || !int.TryParse(s, NumberStyles.Integer, NumberFormatInfo.InvariantInfo, out yr)) return false;
             // The upper bound moves with the clock, so the same string can pass later that fails
             // now.
             return yr >= 1900 && yr <= DateTime.Now.Year + 10;
