@@ -518,15 +518,10 @@ namespace Orthogonal.TagCommon
         public static void Int32ToBigBytes3(int val, byte[] buffer, int offset)
         {
             byte[] ba = BitConverter.GetBytes(val);
-            if (BitConverter.IsLittleEndian)
-            {
-                Array.Reverse(ba);
-                // After reversal the big-endian bytes are in order; skipping the first drops the
-                // top byte, so only the low 24 bits are written.
-                Buffer.BlockCopy(ba, 1, buffer, offset, 3);
-            }
-            else
-                Buffer.BlockCopy(ba, 1, buffer, offset, 3);
+            if (BitConverter.IsLittleEndian) Array.Reverse(ba);
+            // The bytes are now big-endian; skipping the first drops the top byte, so only the low
+            // 24 bits are written.
+            Buffer.BlockCopy(ba, 1, buffer, offset, 3);
         }
 
         /// <summary>Convert an array of bytes up to 8 in length into a big-endian value.</summary>
