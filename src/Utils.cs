@@ -29,7 +29,7 @@ namespace Orthogonal.TagCommon
 
             // Strings are checked after arrays; a non-empty array falls through to these checks
             // and then returns false.
-            if (o as string != null)
+            if (o is string)
             {
                 string s = (string) o;
                 if (s.Length == 0) return true;
@@ -37,7 +37,7 @@ namespace Orthogonal.TagCommon
 
             // A boxed DateTime counts as empty when it equals DateTime.MinValue, the value
             // Parse8601 returns on failure.
-            if (o as DateTime? != null && ((DateTime) o) == DateTime.MinValue) return true;
+            if (o is DateTime && (DateTime) o == DateTime.MinValue) return true;
             return false;
         }
 
@@ -213,7 +213,7 @@ namespace Orthogonal.TagCommon
             for (int n = 0; n < s.Length; ++n)
             {
                 char c = s[n];
-                int icode = (int) c;
+                int icode = c;
                 if (icode >= 256)
                 {
                     sb3.AppendFormat("\\u{0,4:x4}", icode);
@@ -288,10 +288,9 @@ namespace Orthogonal.TagCommon
                         u = int.Parse(m.Value.Substring(2, 2), NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo);
                     if (m.Value.Length == 6 && m.Value[1] == 'u')
                         u = int.Parse(m.Value.Substring(2, 4), NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo);
-                    string uu = new string((char) u, 1);
                     // Decoded last to first in place, so a backslash that one escape gives back
                     // never joins the text after it into another escape.
-                    sb3.Remove(m.Index, m.Length).Insert(m.Index, uu);
+                    sb3.Remove(m.Index, m.Length).Insert(m.Index, (char) u);
                 }
             }
 
@@ -430,12 +429,10 @@ namespace Orthogonal.TagCommon
                 // m walks from the last byte backwards, so byte n from the end supplies bits 7n
                 // and up; more than 4 bytes shift beyond 28 bits of an int.
                 int m = offset + length - 1 - n;
-                int b = 7*n;
                 // Each byte carries 7 bits, last byte lowest: bytes 01 7F at length 2 give
                 // (0x01<<7)|0x7F = 255. A byte above 0x7F is OR-ed in unmasked and spills into the
                 // next group's bits.
-                int s = buff[m] << b;
-                size |= s;
+                size |= buff[m] << 7*n;
             }
 
             return size;
@@ -453,12 +450,9 @@ namespace Orthogonal.TagCommon
             for (int n = 0; n < length; ++n)
             {
                 int m = offset + length - 1 - n;
-                int b = 7*n;
                 // Only the low 7 bits of each group are kept, so a size needing more than 7*length
                 // bits loses its top bits. 255 in 2 bytes gives 0x01 0x7F.
-                int s = size >> b;
-                int t = s & 0x7f;
-                buff[m] = (byte) t;
+                buff[m] = (byte) ((size >> 7*n) & 0x7f);
             }
         }
 
@@ -694,12 +688,11 @@ namespace Orthogonal.TagCommon
             // An empty span returns before the preamble check, which would otherwise read two
             // bytes past it.
             if (size == 0) return string.Empty;
-            string retvalue;
             // UTF-16 needs whole 2-byte units, so an odd size is rejected before any bytes are
             // read.
             if (size%2 != 0) throw new ArgumentException(StringForm("UnicodeStringFromBytes length {0} must be an even value", size));
 
-            retvalue = null;
+            string retvalue = null;
             byte[] pnean = GetUEnc().GetPreamble();
             byte[] pnbean = GetUEncBE().GetPreamble();
             // A leading FF FE or FE FF pair selects the byte order and the two preamble bytes are
@@ -1102,7 +1095,7 @@ namespace Orthogonal.TagCommon
 
                 // Twenty more pixels go to the first column only when hasImages is set, leaving
                 // room for the icon.
-                lv.Columns[k].Width = widths[k] + extra + (k == 0 && hasImages != false ? 20 : 0);
+                lv.Columns[k].Width = widths[k] + extra + (k == 0 && hasImages ? 20 : 0);
             }
             g.Dispose();
         }
@@ -1314,8 +1307,7 @@ namespace Orthogonal.TagCommon
             IDataObject iData = Clipboard.GetDataObject();
             // Checks for the text format first; with no text on the clipboard, null is returned.
             if (!iData.GetDataPresent(DataFormats.Text)) return null;
-            object o = iData.GetData(DataFormats.Text, true);
-            return (string) o;
+            return (string) iData.GetData(DataFormats.Text, true);
         }
 
         /// <summary>Return a String containing data saved to an ini file that is appropriate to the running assembly.
