@@ -693,13 +693,13 @@ namespace Orthogonal.TagCommon
             if (size%2 != 0) throw new ArgumentException(StringForm("UnicodeStringFromBytes length {0} must be an even value", size));
 
             string retvalue = null;
-            byte[] pnean = GetUEnc().GetPreamble();
-            byte[] pnbean = GetUEncBE().GetPreamble();
+            byte[] preamble = GetUEnc().GetPreamble();
+            byte[] preambleBE = GetUEncBE().GetPreamble();
             // A leading FF FE or FE FF pair selects the byte order and the two preamble bytes are
             // skipped; without either, little-endian is assumed and all bytes are decoded.
-            if (buffer[offset] == pnean[0] && buffer[offset + 1] == pnean[1])
+            if (buffer[offset] == preamble[0] && buffer[offset + 1] == preamble[1])
                 retvalue = GetUEnc().GetString(buffer, offset + 2, size - 2);
-            if (buffer[offset] == pnbean[0] && buffer[offset + 1] == pnbean[1])
+            if (buffer[offset] == preambleBE[0] && buffer[offset + 1] == preambleBE[1])
                 retvalue = GetUEncBE().GetString(buffer, offset + 2, size - 2);
             if (retvalue == null)
                 retvalue = GetUEnc().GetString(buffer, offset, size);
@@ -974,14 +974,14 @@ namespace Orthogonal.TagCommon
             if (!IsHexString(s)) throw new ArgumentException("Invalid hex characters", "s");
             // IsHexString guarantees an even count of hex digits, so every pair fills one byte.
             byte[] bytes = new byte[s.Length/2];
-            string L = s.ToLower(CultureInfo.CurrentCulture);
+            string lower = s.ToLower(CultureInfo.CurrentCulture);
             for (int n = 0; n < s.Length; n += 2)
             {
                 // The high digit is placed, shifted up 4 bits, then the low digit is OR-ed in:
                 // "a5" gives 0xA5.
-                bytes[n/2] = (byte) "0123456789abcdef".IndexOf(L[n]);
+                bytes[n/2] = (byte) "0123456789abcdef".IndexOf(lower[n]);
                 bytes[n/2] = (byte) (bytes[n/2] << 4);
-                bytes[n/2] = (byte) (bytes[n/2] | (byte) "0123456789abcdef".IndexOf(L[n + 1]));
+                bytes[n/2] = (byte) (bytes[n/2] | (byte) "0123456789abcdef".IndexOf(lower[n + 1]));
             }
 
             return bytes;
@@ -1342,10 +1342,10 @@ namespace Orthogonal.TagCommon
                 sb.AppendFormat(" Table.{0} '{1}' ({2})\n", n, dt.TableName, dt.Rows.Count);
                 int cols = dt.Columns.Count;
                 sb.Append("  Cols. ");
-                for (int groupcount = 0; groupcount < cols; ++groupcount)
+                for (int col = 0; col < cols; ++col)
                 {
-                    if (groupcount > 0) sb.Append(",");
-                    sb.AppendFormat("{0}", ds.Tables[n].Columns[groupcount].ColumnName);
+                    if (col > 0) sb.Append(",");
+                    sb.AppendFormat("{0}", ds.Tables[n].Columns[col].ColumnName);
                 }
 
                 sb.Append("\n");
@@ -1361,11 +1361,11 @@ namespace Orthogonal.TagCommon
                     }
 
                     sb.AppendFormat("   Row.{0} ", m);
-                    for (int groupcount = 0; groupcount < cols; ++groupcount)
+                    for (int col = 0; col < cols; ++col)
                     {
-                        if (groupcount > 0) sb.Append(",");
+                        if (col > 0) sb.Append(",");
                         // Empty and null values print nothing, leaving just the comma.
-                        if (IsNotEmpty(dr[groupcount])) sb.Append(EscapeString(dr[groupcount].ToString()));
+                        if (IsNotEmpty(dr[col])) sb.Append(EscapeString(dr[col].ToString()));
                     }
 
                     sb.Append("\n");
